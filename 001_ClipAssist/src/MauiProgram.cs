@@ -13,7 +13,9 @@ namespace ClipAssist {
 			}
 			// Must be set before the builder runs, so App and anything it creates use the Windows
 			// host instead of BasicHost.
+#if WINDOWS
 			App.Host = WinHost.WindowsHost.Instance;
+#endif
 			MauiAppBuilder builder = MauiApp.CreateBuilder(true);
 			builder
 				.UseMauiApp<App>()
@@ -22,11 +24,14 @@ namespace ClipAssist {
 					fonts.AddFont("OpenSans-Regular.ttf", "OpenSansRegular");
 					fonts.AddFont("OpenSans-Semibold.ttf", "OpenSansSemibold");
 				})
+#if WINDOWS
 				.ConfigureLifecycleEvents(events => {
 					// Hands each native window to the Windows host as it is created, so it can
 					// apply window and shortcut hooks.
 					events.AddWindows(w => w.OnWindowCreated(window => WinHost.WindowsHost.Instance.OnWindowCreated(window)));
-				});
+				})
+#endif
+				;
 			return builder.Build();
 		}
 	}

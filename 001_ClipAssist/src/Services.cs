@@ -12,7 +12,6 @@ using Microsoft.Maui.Devices;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
 using Microsoft.Maui.Storage;
 using ClipAssist.Core;
-using WinRT.Interop;
 
 namespace ClipAssist {
 	/// <summary>
@@ -91,7 +90,7 @@ namespace ClipAssist {
 	// history, and a stable install id.
 	public sealed class AppSettings {
 		// Secret, credential manager. The rest in Preferences.
-		const string KeyName = "litellm-api-key";
+		internal const string KeyName = "litellm-api-key";
 		const int MaxHistory = 30;
 		const int MaxHistoryChars = 4000;
 		/// <summary>

@@ -28,6 +28,16 @@ public static class TextActions
     public static IReadOnlyList<TextAction> Build(Func<string, string?> getPrompt) =>
         Defaults.Select(d => getPrompt(d.Id) is { Length: > 0 } stored ? d with { Prompt = stored } : d).ToList();
 
+    static readonly string[] QuestionWords = ["what", "why", "how", "who", "whom", "whose", "when", "where", "which"];
+
+    /// <summary>Whether typed words are a question (they end with ? or start with what, why, how …) rather than a change request.</summary>
+    public static bool IsQuestion(string words)
+    {
+        var w = words.Trim();
+        var first = new string(w.TakeWhile(char.IsLetter).ToArray());
+        return w.EndsWith('?') || QuestionWords.Contains(first, StringComparer.OrdinalIgnoreCase);
+    }
+
     /// <summary>The conversation that asks for <paramref name="prompt"/> (an action's prompt or a typed change request) on the text.</summary>
     public static List<ChatMessage> Messages(string prompt, string text) =>
     [

@@ -173,6 +173,15 @@ public class TextTests
     }
 
     [Theory]
+    [InlineData("Why is it so long", true)]
+    [InlineData("make it shorter?", true)]
+    [InlineData("  how's this read", true)]
+    [InlineData("make it shorter", false)]
+    [InlineData("whatever works, shorter", false)]
+    public void Typed_words_are_a_question_or_a_change_request(string words, bool question) =>
+        Assert.Equal(question, TextActions.IsQuestion(words));
+
+    [Theory]
     [InlineData("https://api.openai.com/v1", "openai")]
     [InlineData("http://localhost:11434/v1", "ollama")]
     [InlineData("https://203.0.113.14/v1", "litellm")]

@@ -144,7 +144,7 @@ public partial class SettingsPage : ContentPage
         // Prompts tab
         var promptList = new VerticalStackLayout { Spacing = 6 };
         promptList.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("Prompts"));
-        BindableLayout.SetItemTemplate(promptList, new DataTemplate(LoadPromptTemplate));
+        BindableLayout.SetItemTemplate(promptList, CreatePromptTemplate());
 
         var promptsTab = TabStack(new Thickness(20, 12),
             new Label { Text = "Prompts", Style = StyleOf("PageTitle") },

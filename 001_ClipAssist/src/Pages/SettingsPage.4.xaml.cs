@@ -1,4 +1,3 @@
-using ClipAssist.ViewModels;
 using Syncfusion.Maui.Buttons;
 using Syncfusion.Maui.Core;
 using System.Globalization;
@@ -7,12 +6,6 @@ namespace ClipAssist.Pages;
 
 public partial class SettingsPage : ContentPage
 {
-    public SettingsPage()
-    {
-        InitializeComponent();
-        NavigationPage.SetHasNavigationBar(this, false);
-    }
-
     private DataTemplate CreatePromptTemplate()
     {
         // The factory runs once per item, so each item gets its own controls and Clicked handler,

@@ -19,6 +19,7 @@ public partial class SettingsPage : ContentPage
     public SettingsPage()
     {
         InitializeComponent();
+        NavigationPage.SetHasNavigationBar(this, false);
         BindingContext = this;
         StartupRow.IsVisible = App.Host.SupportsStartWithWindows;
         FloatingRow.IsVisible = App.Host.SupportsFloatingButton;
