@@ -11,6 +11,7 @@ using Microsoft.Maui.Graphics;
 
 using Syncfusion.Maui.Core;
 using Syncfusion.Maui.Core.Internals;
+using PointerEventArgs = Syncfusion.Maui.Core.Internals.PointerEventArgs;
 
 namespace Syncfusion.Maui.RadialMenu
 {

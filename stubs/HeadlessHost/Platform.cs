@@ -47,6 +47,11 @@ public sealed class Platform
         }
     }
 
+    /// <summary>A platform handler for a view the host shows, with animations that run on the UI thread.</summary>
+    public IViewHandler CreateHandler() => new HeadlessHandler(handlerContext ??= HeadlessHandler.CreateContext(ui));
+
+    private IMauiContext? handlerContext;
+
     /// <summary>Queues work for the UI thread; it runs once the next command (an empty line will do) is read.</summary>
     public void Post(Action work) => ui.Dispatch(work);
 

@@ -39,16 +39,19 @@ public sealed class UiThread : IDispatcher, IDispatcherProvider
 
     public IDispatcherTimer CreateTimer() => new Timer(this);
 
+    private int runningTimers;
+
     /// <summary>
-    /// Runs queued work until the UI is idle: nothing queued for a moment and <paramref name="busy"/>
-    /// false (no busy indicator running).
+    /// Runs queued work until the UI is idle: nothing queued for a moment, no timer (such as an
+    /// animation's) running and <paramref name="busy"/> false (no busy indicator running).
     /// </summary>
     public void RunUntilIdle(Func<bool> busy)
     {
         while (true)
         {
-            if (queue.TryTake(out var work, busy() ? 100 : 150)) Run(work);
-            else if (!busy()) return;
+            bool waiting = busy() || runningTimers > 0;
+            if (queue.TryTake(out var work, waiting ? 100 : 150)) Run(work);
+            else if (!waiting) return;
         }
     }
 
@@ -85,6 +88,7 @@ public sealed class UiThread : IDispatcher, IDispatcherProvider
         public void Start()
         {
             Stop();
+            Interlocked.Increment(ref ui.runningTimers);
             timer = new System.Threading.Timer(_ => ui.Dispatch(() =>
             {
                 if (!IsRepeating) Stop();
@@ -94,8 +98,10 @@ public sealed class UiThread : IDispatcher, IDispatcherProvider
 
         public void Stop()
         {
-            timer?.Dispose();
+            if (timer is null) return;
+            timer.Dispose();
             timer = null;
+            Interlocked.Decrement(ref ui.runningTimers);
         }
     }
 }

@@ -44,7 +44,16 @@ public sealed class AppFixture : IDisposable
         Run("");
     }
 
+    public T OnUiResult<T>(Func<T> work)
+    {
+        T result = default!;
+        OnUi(() => result = work());
+        return result;
+    }
+
     public Page Top => platform.Top()!;
+
+    public IViewHandler CreateHandler() => platform.CreateHandler();
 
     public void Dispose()
     {

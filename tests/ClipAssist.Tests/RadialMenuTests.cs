@@ -1,0 +1,92 @@
+using Syncfusion.Maui.Core.Internals;
+using Syncfusion.Maui.RadialMenu;
+
+namespace ClipAssist.Tests;
+
+/// <summary>The radial menu on the headless host's UI thread, touched through its own touch listeners.</summary>
+[Collection("app")]
+public class RadialMenuTests(AppFixture app)
+{
+    readonly List<string> events = [];
+    SfRadialMenu menu = null!;
+
+    View Round => (View)menu.Children[1];
+    View Rear => (View)menu.Children[0];
+
+    SfRadialMenuItem[] MakeMenu()
+    {
+        SfRadialMenuItem[] items = [new() { Text = "Copy" }, new() { Text = "More", Items = [new() { Text = "Sub" }] }, new() { Text = "Paste" }];
+        app.OnUi(() =>
+        {
+            menu = new SfRadialMenu { Handler = app.CreateHandler() };
+            foreach (var item in items)
+            {
+                menu.Items!.Add(item);
+                item.ItemTapped += (s, _) => events.Add("tapped " + ((SfRadialMenuItem)s!).Text);
+            }
+            menu.Opened += (_, _) => events.Add("opened");
+            menu.Navigated += (_, _) => events.Add("navigated");
+            menu.CenterButtonBackTapped += (_, _) => events.Add("back");
+            menu.DragBegin += (_, _) => events.Add("drag begin");
+            menu.DragEnd += (_, e) => events.Add($"drag end {e.NewValue.X - e.OldValue.X}");
+            LayOut();
+        });
+        return items;
+    }
+
+    // The platform's layout pass.
+    void LayOut()
+    {
+        ((IView)menu).Measure(400, 400);
+        ((IView)menu).Arrange(new Rect(0, 0, 400, 400));
+    }
+
+    void Tap(View view, Point point) => app.OnUi(() =>
+    {
+        view.SendTouch(PointerActions.Pressed, point);
+        view.SendTouch(PointerActions.Released, point);
+    });
+
+    [Fact]
+    public void The_center_button_opens_the_ring_and_a_touch_on_an_item_taps_it()
+    {
+        var items = MakeMenu();
+        Assert.False(app.OnUiResult(() => Rear.SendTouch(PointerActions.Pressed, items[0].Frame.Center)));
+        Tap(Round, new Point(28, 28));
+        Assert.True(menu.IsOpen);
+        Assert.Equal(["opened"], events);
+
+        Tap(Rear, items[2].Frame.Center);
+        Assert.Equal(["opened", "tapped Paste"], events);
+    }
+
+    [Fact]
+    public void An_item_with_items_navigates_into_them_and_the_back_button_returns()
+    {
+        var items = MakeMenu();
+        Tap(Round, new Point(28, 28));
+        Tap(Rear, items[1].Frame.Center);
+        app.OnUi(LayOut);
+        Assert.Equal(["Sub"], app.OnUiResult(() => menu.Children[0] is Layout rear ? rear.Children.OfType<SfRadialMenuItem>().Select(i => i.Text).ToList() : []));
+
+        Tap(Round, new Point(28, 28));
+        app.OnUi(LayOut);
+        Assert.Equal(["opened", "tapped More", "navigated", "back", "navigated"], events);
+        Assert.Equal(["Copy", "More", "Paste"], ((Layout)Rear).Children.OfType<SfRadialMenuItem>().Select(i => i.Text));
+        Assert.True(menu.IsOpen);
+    }
+
+    [Fact]
+    public void A_drag_of_the_center_button_raises_drag_begin_and_end()
+    {
+        MakeMenu();
+        app.OnUi(() =>
+        {
+            Round.SendTouch(PointerActions.Pressed, new Point(28, 28));
+            Round.SendTouch(PointerActions.Moved, new Point(58, 28));
+            Round.SendTouch(PointerActions.Released, new Point(58, 28));
+        });
+        Assert.Equal(["drag begin", "drag end 30"], events);
+        Assert.False(menu.IsOpen);
+    }
+}
