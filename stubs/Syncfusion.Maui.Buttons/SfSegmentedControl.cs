@@ -49,7 +49,7 @@ public class SfSegmentedControl : HorizontalStackLayout
     public SelectionIndicatorSettings SelectionIndicatorSettings
     {
         get => selectionIndicatorSettings;
-        set { selectionIndicatorSettings = value; SetInheritedBindingContext(value, BindingContext); Draw(); }
+        set { selectionIndicatorSettings = value; Draw(); }
     }
 
     /// <summary>SfSegmentItems, or any items shown by their text.</summary>

@@ -44,12 +44,6 @@ public class LiteLlmClientTests(AiServerFixture server) : IClassFixture<AiServer
         Assert.Equal(["chat", "large"], await Client().ListModelsAsync(new ConnectionSettings(locked.Url + "/v1", "secret", "chat")));
     }
 
-    sealed class Answer(HttpStatusCode status, string body) : HttpMessageHandler
-    {
-        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct) =>
-            Task.FromResult(new HttpResponseMessage(status) { Content = new StringContent(body) });
-    }
-
     [Theory]
     [InlineData(429, "{\"error\":{\"message\":\"Budget exceeded\"}}", "The key's limit or budget has been reached. Budget exceeded")]
     [InlineData(502, "{\"error\":\"upstream down\"}", "The AI server returned 502: upstream down")]

@@ -53,12 +53,6 @@ public class FeedbackTests(AiServerFixture server) : IClassFixture<AiServerFixtu
     public void ShortVersion_gives_the_version_the_user_knows(string version, string? expected) =>
         Assert.Equal(expected, FeedbackForm.ShortVersion(version));
 
-    sealed class Answer(HttpStatusCode status, string body) : HttpMessageHandler
-    {
-        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct) =>
-            Task.FromResult(new HttpResponseMessage(status) { Content = new StringContent(body) });
-    }
-
     [Theory]
     [InlineData(HttpStatusCode.TooManyRequests, "{\"error\":{\"message\":\"Slow down.\"}}", "The feedback service refused the message (429): Slow down.")]
     [InlineData(HttpStatusCode.BadGateway, "<html>", "The feedback service refused the message (502 Bad Gateway).")]
