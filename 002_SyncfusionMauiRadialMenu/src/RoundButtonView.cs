@@ -120,7 +120,6 @@ namespace Syncfusion.Maui.RadialMenu
 			canvas.FillRoundedRectangle(rect, radialMenu.CenterButtonRadius);
 			if (thickness > 0)
 			{
-				canvas.SetFillPaint(radialMenu.CenterButtonStroke, rect);
 				canvas.StrokeColor = (radialMenu.CenterButtonStroke as SolidColorBrush)?.Color ?? Colors.Transparent;
 				canvas.StrokeSize = thickness;
 				canvas.DrawRoundedRectangle(rect, radialMenu.CenterButtonRadius);
