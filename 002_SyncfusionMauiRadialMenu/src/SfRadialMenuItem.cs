@@ -110,6 +110,8 @@ namespace Syncfusion.Maui.RadialMenu
 		public SfRadialMenuItem()
 		{
 			DrawingOrder = DrawingOrder.BelowContent;
+			// Transparent leaves the segment to the menu's RimColor.
+			BackgroundColor = Colors.Transparent;
 		}
 
 		internal ObservableCollection<SfRadialMenuItem>? SubItems => Items;

@@ -1,3 +1,4 @@
+using System.Reflection;
 using Syncfusion.Maui.Core.Internals;
 using Syncfusion.Maui.RadialMenu;
 
@@ -74,6 +75,32 @@ public class RadialMenuTests(AppFixture app)
         Assert.Equal(["opened", "tapped More", "navigated", "back", "navigated"], events);
         Assert.Equal(["Copy", "More", "Paste"], ((Layout)Rear).Children.OfType<SfRadialMenuItem>().Select(i => i.Text));
         Assert.True(menu.IsOpen);
+    }
+
+    // A platform's canvas, recording the paint each fill is set to.
+    public class FillRecorder : DispatchProxy
+    {
+        public List<Paint?> Fills { get; } = [];
+
+        protected override object? Invoke(MethodInfo? method, object?[]? args)
+        {
+            if (method!.Name == nameof(ICanvas.SetFillPaint)) Fills.Add((Paint?)args![0]);
+            return method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
+        }
+    }
+
+    [Fact]
+    public void Segments_are_painted_in_the_rim_color_unless_an_item_has_a_background_of_its_own()
+    {
+        var items = MakeMenu();
+        var canvas = DispatchProxy.Create<ICanvas, FillRecorder>();
+        app.OnUi(() =>
+        {
+            menu.RimColor = Colors.Orange;
+            items[2].BackgroundColor = Colors.Navy;
+            ((IDrawable)Rear).Draw(canvas, new RectF(0, 0, 400, 400));
+        });
+        Assert.Equal([Colors.Orange, Colors.Orange, Colors.Navy], ((FillRecorder)(object)canvas).Fills.Select(f => (f as SolidPaint)?.Color));
     }
 
     [Fact]

@@ -186,12 +186,16 @@ static class Native
         SendInput((uint)inputs.Length, inputs, Marshal.SizeOf<INPUT>());
     }
 
+    /// A window of ClipAssist's own, set when the popup is attached: the clipboard is opened with it
+    /// as the owner to be written, since SetClipboardData fails after EmptyClipboard without one.
+    public static nint ClipboardOwner;
+
     // Another program may hold the clipboard for a moment: try again for about half a second.
-    static bool OpenClipboardRetrying()
+    static bool OpenClipboardRetrying(nint owner)
     {
         for (int i = 0; i < 25; i++)
         {
-            if (OpenClipboard(nint.Zero)) return true;
+            if (OpenClipboard(owner)) return true;
             Thread.Sleep(20);
         }
         return false;
@@ -200,7 +204,7 @@ static class Native
     /// The clipboard's Unicode text; null when it holds none or can't be opened.
     public static string? ReadClipboardText()
     {
-        if (!IsClipboardFormatAvailable(CF_UNICODETEXT) || !OpenClipboardRetrying()) return null;
+        if (!IsClipboardFormatAvailable(CF_UNICODETEXT) || !OpenClipboardRetrying(nint.Zero)) return null;
         try
         {
             var handle = GetClipboardData(CF_UNICODETEXT);
@@ -216,7 +220,7 @@ static class Native
     /// Puts Unicode text on the clipboard in place of what was there.
     public static void WriteClipboardText(string text)
     {
-        if (!OpenClipboardRetrying()) return;
+        if (!OpenClipboardRetrying(ClipboardOwner)) return;
         try
         {
             EmptyClipboard();

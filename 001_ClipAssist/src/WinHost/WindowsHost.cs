@@ -184,6 +184,7 @@ public sealed class WindowsHost : IHostIntegration
     {
         _window = window;
         _hwnd = WinRT.Interop.WindowNative.GetWindowHandle(window);
+        Native.ClipboardOwner = _hwnd;
         var windowId = Win32Interop.GetWindowIdFromWindow(_hwnd);
         _appWindow = AppWindow.GetFromWindowId(windowId);
 
