@@ -453,8 +453,8 @@ namespace Syncfusion.Maui.RadialMenu
             {
                 return;
             }
-            var radialItem = (SfRadialMenuItem)item;
-            if (this.radialItemsViews.Contains(radialItem))
+            var radialItem = item as SfRadialMenuItem ?? this.radialItemsViews.FirstOrDefault(radialItemView => Equals(radialItemView.BindingContext, item));
+            if (radialItem != null && this.radialItemsViews.Contains(radialItem))
             {
                 this.radialItemsViews.Remove(radialItem);
                 if (drillDownLevel == 0 && this.Children.Contains(radialItem))
@@ -1027,7 +1027,7 @@ namespace Syncfusion.Maui.RadialMenu
             }
             else
             {
-                radialItem = new SfRadialMenuItem();
+                radialItem = new SfRadialMenuItem() { BindingContext = item };
                 if (sfRadialMenu?.ItemTemplate == null)
                 {
                     this.InitializeRadialItem(radialItem, item);

@@ -799,6 +799,9 @@ namespace Syncfusion.Maui.RadialMenu
 			if (bindable is not SfRadialMenu radialMenu || radialMenu.centerButtonView == null)
 				return;
 			
+			if (oldValue is INotifyCollectionChanged oldCollection)
+				oldCollection.CollectionChanged -= radialMenu.ItemsSource_CollectionChanged;
+			
 			if (radialMenu.RadialMenuItems?.Count == 0 ||radialMenu.RadialMenuItems == null)
 			{
 				radialMenu.ResetCollectionChangedSubscription();
@@ -1164,12 +1167,16 @@ namespace Syncfusion.Maui.RadialMenu
 		}
 		
 		/// <summary>
-		/// The rear view is cleared when the collection is removed or replaced. The first
-		/// assignment, where the old value is null, skips clearing. Unsubscribing before
-		/// subscribing avoids a double handler if the same collection is set twice.
+		/// The rear view is cleared when the collection is removed or replaced, and the old
+		/// collection's handler is removed. The first assignment, where the old value is null, skips
+		/// clearing. Unsubscribing before subscribing avoids a double handler if the same collection
+		/// is set twice.
 		/// </summary>
 		private void UpdateItems(SfRadialMenu radialMenu, object oldMenuItems, object newMenuItems)
 		{
+			if (oldMenuItems is INotifyCollectionChanged oldItems)
+				oldItems.CollectionChanged -= radialMenu.ItemsCollectionChanged;
+			
 			if (newMenuItems == null || oldMenuItems != null)
 			{
 				radialMenu.centerButtonView?.rearView?.ClearTotalItems();
@@ -1371,7 +1378,8 @@ namespace Syncfusion.Maui.RadialMenu
 		/// The private isOpen flag is set only after both animation phases finish and Opened has
 		/// fired, and the touch listener is attached only then. If Opening is cancelled, IsOpen is
 		/// reset to false. That re-enters the property callback, and CollapseView returns at once
-		/// because isOpen is still false.
+		/// because isOpen is still false. A close asked for while the ring opens is carried out
+		/// once it is open.
 		/// </summary>
 		internal async void ExpandView()
 		{
@@ -1399,10 +1407,10 @@ namespace Syncfusion.Maui.RadialMenu
 
 					if (EnableCenterButtonAnimation)
 					{
-						var roundButtonTask1 = roundButtonView.ScaleTo(0.8, (uint)AnimationDuration, Easing.Linear);
-						var roundButtonTask2 = roundButtonView.ScaleTo(1, (uint)AnimationDuration, Easing.Linear);
-						if (roundButtonTask1 != null && roundButtonTask2 != null)
-							await Task.WhenAll(roundButtonTask1, roundButtonTask2);
+						// The center button shrinks and grows back within the ring's animation, one
+						// scale after the other: a second ScaleTo started at once stops the first.
+						await roundButtonView.ScaleTo(0.8, (uint)AnimationDuration / 2, Easing.Linear);
+						await roundButtonView.ScaleTo(1, (uint)AnimationDuration / 2, Easing.Linear);
 					}
 					
 					if (rearRotateTask != null && rearScaleTask2 != null)
@@ -1412,6 +1420,8 @@ namespace Syncfusion.Maui.RadialMenu
 					Opened?.Invoke(this, openedEventArgs);
 					centerButtonView.rearView.AddTouchListener();
 					isOpen = true;
+					if (!IsOpen)
+						CollapseView();
 				}
 				else
 					IsOpen = false;
@@ -1420,7 +1430,8 @@ namespace Syncfusion.Maui.RadialMenu
 
 		/// <summary>
 		/// Mirrors ExpandView. Cancelling Closing sets IsOpen back to true. That re-enters
-		/// ExpandView, which returns because isOpen is still true.
+		/// ExpandView, which returns because isOpen is still true. An open asked for while the ring
+		/// closes is carried out once it is closed.
 		/// </summary>
 		internal async void CollapseView()
 		{
@@ -1444,10 +1455,10 @@ namespace Syncfusion.Maui.RadialMenu
 					var rearScaleTask = rearView.ScaleTo(0, (uint)AnimationDuration, Easing.Linear);
 					if (EnableCenterButtonAnimation)
 					{
-						var roundButtonTask1 = roundButtonView.ScaleTo(1, (uint)AnimationDuration, Easing.Linear);
-						var roundButtonTask2 = roundButtonView.ScaleTo(0.8, (uint)AnimationDuration, Easing.Linear);
-						if (roundButtonTask1 != null && roundButtonTask2 != null)
-							await Task.WhenAll(roundButtonTask1, roundButtonTask2);
+						// The center button shrinks and grows back within the ring's animation, one
+						// scale after the other: a second ScaleTo started at once stops the first.
+						await roundButtonView.ScaleTo(0.8, (uint)AnimationDuration / 2, Easing.Linear);
+						await roundButtonView.ScaleTo(1, (uint)AnimationDuration / 2, Easing.Linear);
 					}
 					
 					if (rearRotateTask != null && rearScaleTask != null)
@@ -1462,6 +1473,8 @@ namespace Syncfusion.Maui.RadialMenu
 					centerButtonView?.rearView?.UpdateChildRotation();
 					centerButtonView?.rearView?.RemoveTouchListener();
 					isOpen = false;
+					if (IsOpen)
+						ExpandView();
 				}
 				else
 					IsOpen = true;
@@ -1562,9 +1575,9 @@ namespace Syncfusion.Maui.RadialMenu
 		}
 		
 		/// <summary>
-		/// Mirrors Items into RadialMenuItems at matching indexes. Null entries and entries already
-		/// present are skipped, so an item listed twice is added once. The caller must ensure Items
-		/// is non-null.
+		/// Mirrors Items into RadialMenuItems in their order. Null entries and entries already
+		/// present are skipped, so an item listed twice is added once, and the items after a skipped
+		/// one move up. The caller must ensure Items is non-null.
 		/// </summary>
 		internal void InitializeRadialMenuItems()
 		{
@@ -1578,8 +1591,9 @@ namespace Syncfusion.Maui.RadialMenu
 				
 				if (item != null && !isItemExist)
 				{
-					RadialMenuItems.Insert(i, item);
-					centerButtonView?.rearView?.InitializeRadialMenuItems(item, i);
+					var index = Math.Min(i, RadialMenuItems.Count);
+					RadialMenuItems.Insert(index, item);
+					centerButtonView?.rearView?.InitializeRadialMenuItems(item, index);
 				}
 			}
 		}

@@ -37,11 +37,12 @@ public sealed class AppFixture : IDisposable
         return output.ToString();
     }
 
-    /// <summary>Runs work on the UI thread, as the Windows host calls into a page, and waits until the UI is idle.</summary>
+    /// <summary>Runs work on the UI thread, as the Windows host calls into a page, waits until the UI is idle and fails on an error there.</summary>
     public void OnUi(Action work)
     {
         platform.Post(work);
-        Run("");
+        var printed = Run("");
+        if (printed.Contains("error: ")) throw new InvalidOperationException(printed);
     }
 
     public T OnUiResult<T>(Func<T> work)

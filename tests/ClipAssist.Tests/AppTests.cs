@@ -122,6 +122,27 @@ public class AppTests(AppFixture app)
     }
 
     [Fact]
+    public void A_flag_bound_to_a_pair_of_options_takes_the_one_picked()
+    {
+        var flag = new Switch();
+        RadioButton Option(string index)
+        {
+            var option = new RadioButton { GroupName = "flag" };
+            option.SetBinding(RadioButton.IsCheckedProperty, new Binding(nameof(Switch.IsToggled), BindingMode.TwoWay, new BoolToIntConverter(), index, source: flag));
+            return option;
+        }
+        RadioButton off = Option("0"), on = Option("1");
+        app.OnUi(() =>
+        {
+            _ = new VerticalStackLayout { off, on };
+            on.IsChecked = true;
+        });
+        Assert.Equal((true, false, true), (flag.IsToggled, off.IsChecked, on.IsChecked));
+        app.OnUi(() => off.IsChecked = true);
+        Assert.Equal((false, true, false), (flag.IsToggled, off.IsChecked, on.IsChecked));
+    }
+
+    [Fact]
     public void Feedback_is_sent_for_a_reference_and_a_missing_field_is_named()
     {
         app.Run("select ", "click Settings", "click Send feedback");

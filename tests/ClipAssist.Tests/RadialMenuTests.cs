@@ -59,6 +59,39 @@ public class RadialMenuTests(AppFixture app)
 
         Tap(Rear, items[2].Frame.Center);
         Assert.Equal(["opened", "tapped Paste"], events);
+
+        // Closing pulses the center button and leaves it at its full size.
+        Tap(Round, new Point(28, 28));
+        Assert.False(menu.IsOpen);
+        Assert.Equal(1, Round.Scale);
+    }
+
+    public record Fruit(string Name);
+
+    [Fact]
+    public void The_ring_follows_its_current_collections_only()
+    {
+        MakeMenu();
+        List<string> Ring() => app.OnUiResult(() => ((Layout)Rear).Children.OfType<SfRadialMenuItem>().Select(i => i.Text).ToList());
+        var old = menu.Items!;
+        app.OnUi(() =>
+        {
+            menu.Items = [new() { Text = "Cut" }];
+            old.Clear();
+        });
+        Assert.Equal(["Cut"], Ring());
+        app.OnUi(() => menu.Items = null);
+
+        System.Collections.ObjectModel.ObservableCollection<object> first = [new Fruit("Apple")], second = [new Fruit("Pear"), new Fruit("Plum")];
+        app.OnUi(() =>
+        {
+            menu.DisplayMemberPath = "Name";
+            menu.ItemsSource = first;
+            menu.ItemsSource = second;
+            first.Add(new Fruit("Fig"));
+            second.RemoveAt(0);
+        });
+        Assert.Equal(["Plum"], Ring());
     }
 
     [Fact]

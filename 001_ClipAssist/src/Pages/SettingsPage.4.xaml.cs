@@ -132,7 +132,8 @@ public class BoolToIntConverter : IValueConverter
 
     public object? ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture)
     {
-        // Only a true value with parameter "1" yields true.
+        // Only a true value with parameter "1" yields true. A false value is an option being
+        // cleared: it writes nothing back, so it can't undo the pick of the other option.
         if (value is true && parameter is string paramStr)
         {
             int spinnerIndex = int.Parse(paramStr);
@@ -141,7 +142,7 @@ public class BoolToIntConverter : IValueConverter
                 return true;
             }
         }
-        return false;
+        return value is true ? false : Binding.DoNothing;
     }
 }
 
