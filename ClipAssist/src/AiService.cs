@@ -9,14 +9,14 @@ namespace ClipAssist;
 /// trust store — the bundled private root plus any root the firm has pinned — and a reusable HttpClient.
 public sealed class AiService
 {
-    private readonly AppSettings _s;
+    private readonly AppSettings _settings;
     private readonly IHostIntegration _host;
     private LiteLlmClient? _client;
     private string _clientCert = "";
 
     public AiService(AppSettings settings, IHostIntegration host)
     {
-        _s = settings;
+        _settings = settings;
         _host = host;
     }
 
@@ -25,7 +25,7 @@ public sealed class AiService
     {
         // The client is rebuilt only when CertPath differs from the path it was built with. Other
         // settings do not trigger a rebuild.
-        if (_client is not null && _clientCert == _s.CertPath)
+        if (_client is not null && _clientCert == _settings.CertPath)
         {
             return _client;
         }
@@ -35,7 +35,7 @@ public sealed class AiService
         var roots = new List<X509Certificate2> { PrivateCa.LoadBundledRoot() };
         try
         {
-            var user = PrivateCa.LoadRootFile(_s.CertPath);
+            var user = PrivateCa.LoadRootFile(_settings.CertPath);
             // A null result, such as when no certificate is configured, leaves the bundled root
             // alone in the list.
             if (user is not null) roots.Add(user);
@@ -48,11 +48,11 @@ public sealed class AiService
         };
         var http = new HttpClient(handler) { Timeout = TimeSpan.FromSeconds(90) };
 
-        var identity = new ClientIdentity(_host.Platform, AppInfo.Current.VersionString, _s.InstallId);
+        var identity = new ClientIdentity(_host.Platform, AppInfo.Current.VersionString, _settings.InstallId);
         _client = new LiteLlmClient(http, identity);
         // The path is recorded only after a successful build, so a build that throws is retried on
         // the next call.
-        _clientCert = _s.CertPath;
+        _clientCert = _settings.CertPath;
         return _client;
     }
 
@@ -63,7 +63,7 @@ public sealed class AiService
         var client = Client();
         // Connection settings are read on every call, so changes take effect without rebuilding
         // the HttpClient.
-        var settings = await _s.ConnectionAsync();
+        var settings = await _settings.ConnectionAsync();
         return await client.CompleteAsync(settings, messages, feature, ct);
     }
 

@@ -14,17 +14,17 @@ public static class Ui
     /// For example, "Ink" resolves to "InkDark" under the dark theme. A missing key or a non-Color
     /// value falls back to gray. Nothing is cached, so the next read follows a theme change.
     /// </summary>
-    private static Color C(string key)
+    private static Color ThemeColor(string key)
         => Application.Current?.Resources.TryGetValue(key + (Dark ? "Dark" : "Light"), out var v) == true
             && v is Color col ? col : Colors.Gray;
 
-    public static Color Ink     => C("Ink");      // default text
-    public static Color Frame   => C("Frame");    // hairlines and details
-    public static Color Teal    => C("Teal");     // the accepted-redline / positive colour
-    public static Color RemovedBg => C("RemovedBg");
-    public static Color RemovedFg => C("RemovedFg");
-    public static Color AddedBg   => C("AddedBg");
-    public static Color AddedFg   => C("AddedFg");
+    public static Color Ink     => ThemeColor("Ink");      // default text
+    public static Color Frame   => ThemeColor("Frame");    // hairlines and details
+    public static Color Teal    => ThemeColor("Teal");     // the accepted-redline / positive colour
+    public static Color RemovedBg => ThemeColor("RemovedBg");
+    public static Color RemovedFg => ThemeColor("RemovedFg");
+    public static Color AddedBg   => ThemeColor("AddedBg");
+    public static Color AddedFg   => ThemeColor("AddedFg");
 
     /// True when the host is a desktop.
     public static bool Desktop => App.Host.IsDesktop;

@@ -91,7 +91,7 @@ public partial class FeedbackPage : ContentPage
     /// the control's fractional drag values still submit sensibly.</summary>
     int Stars() => (int)Math.Clamp(Math.Ceiling(RatingInput.Value - 0.001), 0, 5);
 
-    static string T(Entry e) => e.Text?.Trim() ?? "";
+    static string Trimmed(Entry e) => e.Text?.Trim() ?? "";
 
     static string PlatformName =>
         DeviceInfo.Platform == DevicePlatform.WinUI ? "windows"
@@ -111,11 +111,11 @@ public partial class FeedbackPage : ContentPage
             Message = MessageInput.Text ?? "",
             // A contact request is never rated.
             Rating = SelectedType == "Contact" || stars is < 1 or > 5 ? null : stars,
-            FirstName = T(FirstNameInput),
-            LastName = T(LastNameInput),
-            Email = T(EmailInput),
-            Phone = T(PhoneInput),
-            Company = T(CompanyInput),
+            FirstName = Trimmed(FirstNameInput),
+            LastName = Trimmed(LastNameInput),
+            Email = Trimmed(EmailInput),
+            Phone = Trimmed(PhoneInput),
+            Company = Trimmed(CompanyInput),
             IncludeAppInfo = IncludeVersionBox.IsChecked == true,
             AppVersion = AppInfo.Current.VersionString,
             Platform = PlatformName,
@@ -152,7 +152,7 @@ public partial class FeedbackPage : ContentPage
         Spinner.IsVisible = Spinner.IsRunning = true;
         try
         {
-            var reference = await Client.SendAsync(form, _pending.Value.Item2);
+            var reference = await Client.SendAsync(form, _pending.Value.Id);
             // Cleared only after success. A FeedbackException leaves it set, so retrying the
             // unchanged form reuses the same id.
             _pending = null;
