@@ -97,7 +97,7 @@ namespace ClipAssist {
 		/// Setters trim, so a null value throws.
 		/// </summary>
 		public string ServerUrl { get { return Preferences.Get("server", "https://203.0.113.14/v1"); } set { Preferences.Set("server", value.Trim()); } }
-		public string Model { get { return Preferences.Get("model", "chat"); } set { Preferences.Set("model", value.Trim()); } }
+		public string Model { get { return Preferences.Get("model", ConnectionSettings.DefaultModel); } set { Preferences.Set("model", value.Trim()); } }
 		public string CertPath { get { return Preferences.Get("cert", ""); } set { Preferences.Set("cert", value.Trim()); } }
 		public bool ReviewBeforeReplace { get { return Preferences.Get("review", true); } set { Preferences.Set("review", value); } }
 

@@ -115,12 +115,12 @@ public partial class SettingsPage : ContentPage
 
     ConnectionSettings Current() => new(ServerInput.Text?.Trim() ?? "", KeyInput.Text?.Trim() ?? "", ModelText(), SelectedProvider.NeedsKey, SelectedProvider.IsGateway);
 
-    // Precedence: picked → typed → "chat".
+    // Precedence: picked → typed → the default model ("chat").
     string ModelText()
     {
         if (ModelCombo.SelectedItem is string picked) return picked;
         string typed = ModelCombo.Text?.Trim() ?? "";
-        return typed is { Length: > 0 } ? typed : "chat";
+        return typed is { Length: > 0 } ? typed : ConnectionSettings.DefaultModel;
     }
 
     async Task LoadModelsAsync()

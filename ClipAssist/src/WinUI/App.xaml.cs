@@ -17,7 +17,7 @@ namespace ClipAssist.WinUI
             if (!created)
             {
                 // Signal the running instance, then exit quietly
-                try { System.Threading.EventWaitHandle.OpenExisting("Local\\ClipAssist.Show").Set(); }
+                try { System.Threading.EventWaitHandle.OpenExisting(WinHost.WindowsHost.ShowEventName).Set(); }
                 catch (System.Threading.WaitHandleCannotBeOpenedException) { }
                 Environment.Exit(0);
             }
