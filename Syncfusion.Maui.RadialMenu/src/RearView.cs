@@ -370,13 +370,10 @@ namespace Syncfusion.Maui.RadialMenu
             {
                 if (radialItemsViews != null)
                 {
-                    if (radialItemsViews != null)
+                    TotalItems.Add(radialItemsViews);
+                    foreach (var radialItem in radialItemsViews)
                     {
-                        TotalItems.Add(radialItemsViews);
-                        foreach (var radialItem in radialItemsViews)
-                        {
-                            Children.Remove(radialItem);
-                        }
+                        Children.Remove(radialItem);
                     }
                 }
             }
@@ -494,8 +491,8 @@ namespace Syncfusion.Maui.RadialMenu
                     if (this.Children.Contains(item))
                     {
                         Remove(item);
-                        if (item.Handler != null && ((IElementHandler)item.Handler).PlatformView != null)
-                            ((IElementHandler)item.Handler).DisconnectHandler();
+                        if (item.Handler?.PlatformView != null)
+                            item.Handler.DisconnectHandler();
                     }
                 }
                 this.radialItemsViews.Clear();
@@ -605,8 +602,8 @@ namespace Syncfusion.Maui.RadialMenu
                     if (Children.Contains(item))
                     {
                         Remove(item);
-                        if (item.Handler != null && ((IElementHandler)item.Handler).PlatformView != null)
-                            ((IElementHandler)item.Handler).DisconnectHandler();
+                        if (item.Handler?.PlatformView != null)
+                            item.Handler.DisconnectHandler();
                     }
                 }
                 sfRadialMenu.RadialMenuItems.Clear();
@@ -1073,8 +1070,8 @@ namespace Syncfusion.Maui.RadialMenu
             var content = template.CreateContent();
 
             var view =
-            content is ViewCell
-            ? ((ViewCell)content).View
+            content is ViewCell viewCell
+            ? viewCell.View
             : (View)content;
 
             if (view.BindingContext == null)
@@ -1630,7 +1627,7 @@ namespace Syncfusion.Maui.RadialMenu
             {
                 int childCount = this.Children.Count;
                 sectorDataPoint = (float)sectorValues[i];
-                sectorEndAngle = (float)(Math.Abs(double.IsNaN((float)sectorDataPoint) ? 0 : sectorDataPoint) * (sectorAngle / total));
+                sectorEndAngle = (float)(Math.Abs(double.IsNaN(sectorDataPoint) ? 0 : sectorDataPoint) * (sectorAngle / total));
                 var startAngle = 0.0f;
                 if (sfRadialMenu != null)
                 {

@@ -1084,9 +1084,9 @@ namespace Syncfusion.Maui.RadialMenu
 				// The round button is measured as a CenterButtonSize square. The result is kept
 				// for ArrangeContent; the rear view gets the full desired size.
 				if (child is RoundButtonView)
-					roundViewSize = ((View)child).Measure(CenterButtonSize, CenterButtonSize);
+					roundViewSize = child.Measure(CenterButtonSize, CenterButtonSize);
 				else if(child is RearView)
-					((View)child).Measure(desiredWidth, desiredHeight);
+					child.Measure(desiredWidth, desiredHeight);
 			}
 
 			return new Size(desiredWidth, desiredHeight);
