@@ -1385,9 +1385,9 @@ namespace Syncfusion.Maui.RadialMenu
 		{
 			if (centerButtonView?.rearView != null && !isOpen)
 			{
-				OpeningEventArgs OpeningEventArgs = new OpeningEventArgs() { Cancel = false };
-				Opening?.Invoke(this, OpeningEventArgs);
-				if (!OpeningEventArgs.Cancel)
+				OpeningEventArgs openingEventArgs = new OpeningEventArgs() { Cancel = false };
+				Opening?.Invoke(this, openingEventArgs);
+				if (!openingEventArgs.Cancel)
 				{
 					// These casts rely on the child order: Children[0] must be the RearView and
 					// Children[1] the RoundButtonView. Changing the order in which children are
@@ -1396,13 +1396,13 @@ namespace Syncfusion.Maui.RadialMenu
 					RoundButtonView roundButtonView = (RoundButtonView)Children[1];
 					// First phase: rotate to -180 degrees while shrinking to 0. The second phase
 					// brings rotation back to 0 and scale back to 1.
-					var rearViewTask = rearView.RotateTo(-180, (uint)AnimationDuration, Easing.Linear);
-					var rearScaleTask = rearView.ScaleTo(0, (uint)AnimationDuration, Easing.Linear);
-					if (rearViewTask != null && rearScaleTask != null)
-						await Task.WhenAll(rearViewTask, rearScaleTask);
+					var shrinkRotateTask = rearView.RotateTo(-180, (uint)AnimationDuration, Easing.Linear);
+					var shrinkScaleTask = rearView.ScaleTo(0, (uint)AnimationDuration, Easing.Linear);
+					if (shrinkRotateTask != null && shrinkScaleTask != null)
+						await Task.WhenAll(shrinkRotateTask, shrinkScaleTask);
 					
-					var rearRotateTask = rearView.RotateTo(0, (uint)AnimationDuration, Easing.Linear);
-					var rearScaleTask2 = rearView.ScaleTo(1, (uint)AnimationDuration, Easing.Linear);
+					var growRotateTask = rearView.RotateTo(0, (uint)AnimationDuration, Easing.Linear);
+					var growScaleTask = rearView.ScaleTo(1, (uint)AnimationDuration, Easing.Linear);
 
 
 					if (EnableCenterButtonAnimation)
@@ -1413,8 +1413,8 @@ namespace Syncfusion.Maui.RadialMenu
 						await roundButtonView.ScaleTo(1, (uint)AnimationDuration / 2, Easing.Linear);
 					}
 					
-					if (rearRotateTask != null && rearScaleTask2 != null)
-						await Task.WhenAll(rearRotateTask, rearScaleTask2);
+					if (growRotateTask != null && growScaleTask != null)
+						await Task.WhenAll(growRotateTask, growScaleTask);
 					
 					OpenedEventArgs openedEventArgs = new OpenedEventArgs();
 					Opened?.Invoke(this, openedEventArgs);
@@ -1445,14 +1445,14 @@ namespace Syncfusion.Maui.RadialMenu
 					RoundButtonView roundButtonView = (RoundButtonView)Children[1];
 					// Animates to the current rotation and to scale 1 first, so the closing spin
 					// starts from a fully shown state.
-					var rearRotateTask1 = rearView.RotateTo(rearView.Rotation, (uint)AnimationDuration, Easing.Linear);
-					var rearScaleTask1 = rearView.ScaleTo(1, (uint)AnimationDuration, Easing.Linear);
-					await Task.WhenAll(rearScaleTask1, rearRotateTask1);
+					var showRotateTask = rearView.RotateTo(rearView.Rotation, (uint)AnimationDuration, Easing.Linear);
+					var showScaleTask = rearView.ScaleTo(1, (uint)AnimationDuration, Easing.Linear);
+					await Task.WhenAll(showScaleTask, showRotateTask);
 					// The closing spin always turns a further 180 degrees back from wherever the
 					// ring rests. At 0 it goes to -180; at 90 it goes to -90.
 					var rotationAngle = Math.Abs(rearView.Rotation) < double.Epsilon ? -180 : rearView.Rotation - 180;
-					var rearRotateTask = rearView.RotateTo(rotationAngle, (uint)AnimationDuration, Easing.Linear);
-					var rearScaleTask = rearView.ScaleTo(0, (uint)AnimationDuration, Easing.Linear);
+					var closeRotateTask = rearView.RotateTo(rotationAngle, (uint)AnimationDuration, Easing.Linear);
+					var closeScaleTask = rearView.ScaleTo(0, (uint)AnimationDuration, Easing.Linear);
 					if (EnableCenterButtonAnimation)
 					{
 						// The center button shrinks and grows back within the ring's animation, one
@@ -1461,8 +1461,8 @@ namespace Syncfusion.Maui.RadialMenu
 						await roundButtonView.ScaleTo(1, (uint)AnimationDuration / 2, Easing.Linear);
 					}
 					
-					if (rearRotateTask != null && rearScaleTask != null)
-						await Task.WhenAll(rearRotateTask, rearScaleTask);
+					if (closeRotateTask != null && closeScaleTask != null)
+						await Task.WhenAll(closeRotateTask, closeScaleTask);
 					
 					// Selection is cleared before Closed fires. Items, child rotation and the
 					// touch listener are reset after it, and isOpen is cleared last.
